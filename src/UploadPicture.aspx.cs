@@ -302,7 +302,7 @@ public partial class UploadPicture : System.Web.UI.Page
         string datePrefix = DateTime.Now.ToString("yyyyMMddHHmmss");
         string fileName = System.IO.Path.GetFileName(Fileupload_Pictures.FileName);
         string filePath = datePrefix + "_" + fileName;
-        string fullFilePath = webSitePhycialRootDir + "\\" + filePath;
+        string fullFilePath = System.IO.Path.Combine(webSitePhycialRootDir, filePath);
         try
         {
             Fileupload_Pictures.PostedFile.SaveAs(fullFilePath);

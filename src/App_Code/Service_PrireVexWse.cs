@@ -1,0 +1,59 @@
+namespace WebReference
+{
+    using System.Configuration;
+    using System.Data;
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+
+    /// <summary>Client of the back-end data service, signed through WSE 3.0.</summary>
+    [WebServiceBinding(Name = "Service_PrireVexWseSoap", Namespace = "http://tempuri.org/")]
+    public partial class Service_PrireVexWse : Microsoft.Web.Services3.WebServicesClientProtocol
+    {
+        public Service_PrireVexWse()
+        {
+            this.Url = ConfigurationManager.AppSettings["WebReference.Service_PrireVexWse"];
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/ConnectedToDB")]
+        public string ConnectedToDB()
+        {
+            object[] results = this.Invoke("ConnectedToDB", new object[0]);
+            return ((string)(results[0]));
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/Get")]
+        public DataSet Get(string sql, string hash)
+        {
+            object[] results = this.Invoke("Get", new object[] { sql, hash });
+            return ((DataSet)(results[0]));
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/GetMultiple")]
+        public DataSet GetMultiple(string[] sql, string hash)
+        {
+            object[] results = this.Invoke("GetMultiple", new object[] { sql, hash });
+            return ((DataSet)(results[0]));
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/Set")]
+        public int Set(string sql, string hash)
+        {
+            object[] results = this.Invoke("Set", new object[] { sql, hash });
+            return ((int)(results[0]));
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/GetSeq_no")]
+        public string GetSeq_no(string tableName, string hash)
+        {
+            object[] results = this.Invoke("GetSeq_no", new object[] { tableName, hash });
+            return ((string)(results[0]));
+        }
+
+        [SoapDocumentMethod("http://tempuri.org/SaveFileToDB")]
+        public bool SaveFileToDB(string sql, byte[] filebinaryarray, string hash)
+        {
+            object[] results = this.Invoke("SaveFileToDB", new object[] { sql, filebinaryarray, hash });
+            return ((bool)(results[0]));
+        }
+    }
+}
