@@ -60,9 +60,9 @@ namespace OilSeparatorSite.Tests
             string configPath = Path.Combine(Site.Root, "src", "web.config");
             string config = File.ReadAllText(configPath);
             Site.Sql("DELETE FROM geo_ext_appl_version_current");
-            await Site.WriteConfig(config.Replace("\"UseWsSubstitude\" value=\"false\"", "\"UseWsSubstitude\" value=\"true\""));
             try
             {
+                await Site.WriteConfig(config.Replace("\"UseWsSubstitude\" value=\"false\"", "\"UseWsSubstitude\" value=\"true\""));
                 Assert.Equal("/ModuleNotRegistered.aspx", (await FirstVisit()).Location);
                 Assert.Equal("web_Olieudskiller", Site.Sql("SELECT appl_id FROM geo_ext_appl_version_current"));
             }
