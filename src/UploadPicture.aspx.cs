@@ -240,21 +240,21 @@ public partial class UploadPicture : System.Web.UI.Page
         {
         
             case ".jpg":
-                if (file[0] == 0xFF)
+                if (file.Length > 1 && file[0] == 0xFF)
                 {
                     if (file[1] == 0xD8)
                         extOK = true;
                 }
                 break;
             case ".jpeg":
-                if (file[0] == 0xFF)
+                if (file.Length > 1 && file[0] == 0xFF)
                 {
                     if (file[1] == 0xD8)
                         extOK = true;
                 }
                 break;
             case ".gif":
-                if (file[0] == 0x47)
+                if (file.Length > 2 && file[0] == 0x47)
                 {
                     if (file[1] == 0x49)
                     {
@@ -315,19 +315,18 @@ public partial class UploadPicture : System.Web.UI.Page
 
                 img.Dispose();
 
-                Bitmap bm_source = new Bitmap(fullFilePath);
-                Bitmap bm_dest = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb);
+                using (Bitmap bm_dest = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb))
+                {
+                    using (Bitmap bm_source = new Bitmap(fullFilePath))
+                    using (Graphics gr_dest = Graphics.FromImage(bm_dest))
+                    {
+                        gr_dest.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                        gr_dest.DrawImage(bm_source, 0, 0, bm_dest.Width, bm_dest.Height);
+                    }
 
-                Graphics gr_dest = Graphics.FromImage(bm_dest);
-                gr_dest.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                gr_dest.DrawImage(bm_source, 0, 0, bm_dest.Width, bm_dest.Height);
-
-                gr_dest.Dispose();
-                bm_source.Dispose();
-
-                DeleteFile(fullFilePath); 
-                bm_dest.Save(fullFilePath);
-                bm_dest.Dispose();
+                    DeleteFile(fullFilePath); 
+                    bm_dest.Save(fullFilePath);
+                }
             }
             else
             {
@@ -338,6 +337,7 @@ public partial class UploadPicture : System.Web.UI.Page
         }
         catch
         {
+            DeleteFile(fullFilePath);
             return "ERROR Could not save file";
         }
     }
@@ -363,21 +363,27 @@ public partial class UploadPicture : System.Web.UI.Page
 
         System.Drawing.Image playingImage = System.Drawing.Image.FromFile(filePath);
 
-        string pic_seq_no = Get_pic_seq_no();
-        string sep_seq_no = a_sep_seq_no;
-        string path_name = "'" + System.IO.Path.GetFileName(filePath).Replace("'", "''") + "'";
-        string extension = "'" + System.IO.Path.GetExtension(filePath).Substring(1) + "'";
-        string width = playingImage.Width.ToString();
-        string height = playingImage.Height.ToString();
-        string pic_date = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'";
-        string comments = "'" + a_comment.Replace("'", "''") + "'";
-        string created = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'"; 
-        string created_by = "'WEB'";
-        string sql = "INSERT INTO tank_oilsep_picture (pic_seq_no, sep_seq_no, path_name, extension, picture, width, height, pic_date, comments, created, created_by) values(" + pic_seq_no + ", " + sep_seq_no + ", " + path_name + ", " + extension + ", ?, " + width + ", " + height + ", " + pic_date + ", " + comments + ", " + created + ", " + created_by + ")";
-
-        playingImage.Dispose();
+        string sql;
+        try
+        {
+            string pic_seq_no = Get_pic_seq_no();
+            string sep_seq_no = a_sep_seq_no;
+            string path_name = "'" + System.IO.Path.GetFileName(filePath).Replace("'", "''") + "'";
+            string extension = "'" + System.IO.Path.GetExtension(filePath).Substring(1) + "'";
+            string width = playingImage.Width.ToString();
+            string height = playingImage.Height.ToString();
+            string pic_date = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'";
+            string comments = "'" + a_comment.Replace("'", "''") + "'";
+            string created = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'"; 
+            string created_by = "'WEB'";
+            sql = "INSERT INTO tank_oilsep_picture (pic_seq_no, sep_seq_no, path_name, extension, picture, width, height, pic_date, comments, created, created_by) values(" + pic_seq_no + ", " + sep_seq_no + ", " + path_name + ", " + extension + ", ?, " + width + ", " + height + ", " + pic_date + ", " + comments + ", " + created + ", " + created_by + ")";
+        }
+        finally
+        {
+            playingImage.Dispose();
         
-        DeleteFile(filePath);
+            DeleteFile(filePath);
+        }
 
         string hash = GetMd5Hash(sql + Encoding.ASCII.GetString(b1));
         if (SaveFileToDB(sql, b1, hash))
@@ -409,10 +415,10 @@ public partial class UploadPicture : System.Web.UI.Page
         }
 
         string filePath = SavePictureToFileSystem();
-        bool S2 = SavePictureToDB(Session["sep_seq_no"].ToString(), filePath, TextBox_Comment.Text);
+        bool S2 = !filePath.StartsWith("ERROR") && SavePictureToDB(Session["sep_seq_no"].ToString(), filePath, TextBox_Comment.Text);
         if (S2 == false)
         {
-            if (Session["Language"].ToString() == "da-DK")
+            if (Convert.ToString(Session["Language"]) == "da-DK")
             {
                 Response.Write("<script language='javascript'> { alert('fil sender fejl');}</script>");
             }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -86,6 +87,18 @@ namespace OilSeparatorSite.Tests
                 Assert.Contains(message, await Upload(browser, fileName, file, ""));
             }
             Assert.Equal(count, Site.Sql("SELECT count(*) FROM tank_oilsep_picture"));
+        }
+
+        [Fact]
+        public async Task PictureThatCannotBeReadIsRefusedAndNotKept()
+        {
+            string count = Site.Sql("SELECT count(*) FROM tank_oilsep_picture");
+            using (HttpClient browser = await BrowserWithSeparator())
+            {
+                Assert.Contains("alert('fil sender fejl')", await Upload(browser, "billede.gif", Encoding.ASCII.GetBytes("GIF89a uden billede"), ""));
+            }
+            Assert.Equal(count, Site.Sql("SELECT count(*) FROM tank_oilsep_picture"));
+            Assert.Empty(Directory.GetFileSystemEntries(Pictures));
         }
 
         [Fact]
