@@ -18,7 +18,7 @@ public partial class UploadPicture : System.Web.UI.Page
 {
     private bool useWsSubstitude;
 
-    private string webSitePhycialRootDir;
+    private string picturesPhysicalDir;
     private WebReference.Service_PrireVexWse webService = new WebReference.Service_PrireVexWse();
     private WsGESubstitute.Service_Substitute wsSubstitute = new WsGESubstitute.Service_Substitute();
 
@@ -177,7 +177,7 @@ public partial class UploadPicture : System.Web.UI.Page
             Response.Redirect("~/Default.aspx");
         }
 
-        webSitePhycialRootDir = this.Page.Server.MapPath("Pictures");
+        picturesPhysicalDir = this.Page.Server.MapPath("Pictures");
         
         //Set fileupload tool bar
         this.Fileupload_Pictures.Attributes.Add("size", "39");
@@ -271,24 +271,24 @@ public partial class UploadPicture : System.Web.UI.Page
     //check the size and type of file before save
     private string FileOK( )
     {
-        string retorString;    
+        string returnString;    
 
-        retorString = FileExists();
-        if (retorString != "true")
+        returnString = FileExists();
+        if (returnString != "true")
         {
-            return retorString;
+            return returnString;
         }        
         
-        retorString = FileSizeOK();
-        if (retorString != "true")
+        returnString = FileSizeOK();
+        if (returnString != "true")
         {
-            return retorString;
+            return returnString;
         }  
         
-        retorString = FileExtOK();
-        if (retorString != "true")
+        returnString = FileExtOK();
+        if (returnString != "true")
         {
-            return retorString;
+            return returnString;
         }
         else
         {
@@ -302,7 +302,7 @@ public partial class UploadPicture : System.Web.UI.Page
         string datePrefix = DateTime.Now.ToString("yyyyMMddHHmmss");
         string fileName = System.IO.Path.GetFileName(Fileupload_Pictures.FileName);
         string filePath = datePrefix + "_" + fileName;
-        string fullFilePath = System.IO.Path.Combine(webSitePhycialRootDir, filePath);
+        string fullFilePath = System.IO.Path.Combine(picturesPhysicalDir, filePath);
         try
         {
             Fileupload_Pictures.PostedFile.SaveAs(fullFilePath);
@@ -347,9 +347,9 @@ public partial class UploadPicture : System.Web.UI.Page
         string sql_source = "SELECT last_used FROM increment WHERE table_name = 'source'";
         DataSet source_Ds = GetDataFromService(sql_source, GetMd5Hash(sql_source));
         string serverNumber = source_Ds.Tables[0].Rows[0].ItemArray[0].ToString();
-        string sqlSeqTable = "tank_oilsep_picture";
-        string seqTable = GetSeqNoFromService(sqlSeqTable, GetMd5Hash(sqlSeqTable));
-        return serverNumber + seqTable;
+        string seqTableName = "tank_oilsep_picture";
+        string seqNo = GetSeqNoFromService(seqTableName, GetMd5Hash(seqTableName));
+        return serverNumber + seqNo;
     }
 
     private bool SavePictureToDB(string a_sep_seq_no, string filePath, string a_comment)
@@ -357,11 +357,11 @@ public partial class UploadPicture : System.Web.UI.Page
         //Convert file directory to byte[]
         FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
         int numBytes = (int)fs.Length;
-        byte[] b1 = new byte[numBytes];
-        fs.Read(b1, 0, numBytes);
+        byte[] fileBytes = new byte[numBytes];
+        fs.Read(fileBytes, 0, numBytes);
         fs.Close();
 
-        System.Drawing.Image playingImage = System.Drawing.Image.FromFile(filePath);
+        System.Drawing.Image picture = System.Drawing.Image.FromFile(filePath);
 
         string sql;
         try
@@ -370,8 +370,8 @@ public partial class UploadPicture : System.Web.UI.Page
             string sep_seq_no = a_sep_seq_no;
             string path_name = "'" + System.IO.Path.GetFileName(filePath).Replace("'", "''") + "'";
             string extension = "'" + System.IO.Path.GetExtension(filePath).Substring(1) + "'";
-            string width = playingImage.Width.ToString();
-            string height = playingImage.Height.ToString();
+            string width = picture.Width.ToString();
+            string height = picture.Height.ToString();
             string pic_date = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'";
             string comments = "'" + a_comment.Replace("'", "''") + "'";
             string created = "'" + DateTime.Now.ToString("yyyy-MM-dd") + "'"; 
@@ -380,13 +380,13 @@ public partial class UploadPicture : System.Web.UI.Page
         }
         finally
         {
-            playingImage.Dispose();
+            picture.Dispose();
         
             DeleteFile(filePath);
         }
 
-        string hash = GetMd5Hash(sql + Encoding.ASCII.GetString(b1));
-        if (SaveFileToDB(sql, b1, hash))
+        string hash = GetMd5Hash(sql + Encoding.ASCII.GetString(fileBytes));
+        if (SaveFileToDB(sql, fileBytes, hash))
         {
             return true;
         }
@@ -395,7 +395,7 @@ public partial class UploadPicture : System.Web.UI.Page
 
     private void DeleteFile(String path)
     {
-        DirectoryInfo directory = new DirectoryInfo(webSitePhycialRootDir);
+        DirectoryInfo directory = new DirectoryInfo(picturesPhysicalDir);
         FileInfo[] files = directory.GetFiles();
 
         for (int i = 0; i < files.Length; i++)
@@ -415,8 +415,8 @@ public partial class UploadPicture : System.Web.UI.Page
         }
 
         string filePath = SavePictureToFileSystem();
-        bool S2 = !filePath.StartsWith("ERROR") && SavePictureToDB(Session["sep_seq_no"].ToString(), filePath, TextBox_Comment.Text);
-        if (S2 == false)
+        bool pictureSaved = !filePath.StartsWith("ERROR") && SavePictureToDB(Session["sep_seq_no"].ToString(), filePath, TextBox_Comment.Text);
+        if (pictureSaved == false)
         {
             if (Convert.ToString(Session["Language"]) == "da-DK")
             {
