@@ -513,7 +513,6 @@ public partial class _Default : System.Web.UI.Page
         Session["userName"] = TextBox_UserName.Text;
 
 
-        string theSelectedLanguage = HiddenField_SelectedLanguage.Value;
         Session["Language"] = HiddenField_SelectedLanguage.Value;
         Session["FirstLoad"] = "true";
         Response.Redirect("~/Default.aspx");

@@ -311,7 +311,7 @@ public partial class UploadPicture : System.Web.UI.Page
             if (img.Width > 725) 
             {
                 int newWidth = 725;
-                int newHeight = (int)(((double)725 / (double)img.Width) * (double)img.Height);
+                int newHeight = (int)((double)newWidth / img.Width * img.Height);
 
                 img.Dispose();
 
