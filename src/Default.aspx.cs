@@ -312,9 +312,9 @@ public partial class _Default : System.Web.UI.Page
     {
         // Get Google Maps key
         string sql = "SELECT settings_value FROM web_settings WHERE module_code = 'UDSKILLER' AND settings_code = '07'";
-        string values = GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows[0].ItemArray[0].ToString();
+        string googleMapsKey = GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows[0].ItemArray[0].ToString();
      
-        string googleSource = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;sensor=true&amp;key=" + values + "' type='text/javascript'></script>";
+        string googleSource = "<script src='http://maps.google.com/maps?file=api&amp;v=2&amp;sensor=true&amp;key=" + googleMapsKey + "' type='text/javascript'></script>";
 
         Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "googleSource", googleSource);
     }
@@ -323,9 +323,9 @@ public partial class _Default : System.Web.UI.Page
     {        
         //check if google maps is enabled
         string sql = "SELECT COALESCE((SELECT value FROM programsetup WHERE parm = 'tank_google_maps'), 'off')";
-        string values = GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows[0].ItemArray[0].ToString().ToLower();
+        string googleMapsSetting = GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows[0].ItemArray[0].ToString().ToLower();
 
-        if (values == "on")
+        if (googleMapsSetting == "on")
         {
             HiddenField_GoogleMapsEnabled.Value = "true";
             SetGoogleMapsScript();
@@ -500,11 +500,11 @@ public partial class _Default : System.Web.UI.Page
 
     protected void Button_Login_Click(object sender, EventArgs e)
     {        
-        string getCompanyName = GetCompanyName(TextBox_UserName.Text, TextBox_Password.Text);
+        string loginResult = GetCompanyName(TextBox_UserName.Text, TextBox_Password.Text);
 
-        if (getCompanyName.Substring(0, "ERROR".Length) == "ERROR")
+        if (loginResult.Substring(0, "ERROR".Length) == "ERROR")
         {
-            String strMsg = getCompanyName.Substring("ERROR ".Length);
+            String strMsg = loginResult.Substring("ERROR ".Length);
             ServerMessage(strMsg);
             return;
         }
